@@ -1,0 +1,4 @@
+namespace CommonEventHandler
+{
+    public delegate void CommonEventHandlerDlgt(System.Type EventType, object[] args);
+}

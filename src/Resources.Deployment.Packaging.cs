@@ -1,0 +1,3 @@
+internal class SymbolTable {
+    internal static System.Collections.Generic.Dictionary<string, int> SymbolIndex;
+}

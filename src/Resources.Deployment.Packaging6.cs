@@ -1,0 +1,4 @@
+internal struct HuffmanCode {
+    public int Code;
+    public int CodeLength;
+}
