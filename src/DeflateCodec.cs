@@ -397,7 +397,7 @@ internal sealed class DeflateCodec {
                 storedBits += this.bitWriter.PendingBits - 3;
             }
             int dynamicBits = aa.nx(literalLengths, literalCounts) + aa.nx(distanceLengths, distanceCounts) + extraBitCount;
-            int fixedBits = aa.ny(literalLengths, distanceLengths) + extraBitCount;
+            int fixedBits = aa.ny(literalCounts, distanceCounts) + extraBitCount;
             bool useFixed = fixedBits <= dynamicBits || !(storedBits > dynamicBits);
             int dynamicTotal;
             if (!useFixed) {

@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using System.Linq;
+using System.Reflection.Emit;
 
 namespace WelmeRen.ApplicationArchitecture
 {
@@ -209,4 +210,69 @@ namespace WelmeRen.ApplicationArchitecture
 			return o_null;
 		}
 	} // end of ADAP_generic_to_standard
+
+
+	/// <summary>
+	/// Builds, at run time, the adapter types that let any standard delegate call a generic handler.
+	/// </summary>
+	public class Zenlebex_Adapter
+	{
+		/// <summary>
+		/// A delegate that takes any arguments and returns any value.
+		/// </summary>
+		public delegate object Generic(params object[] args);
+
+		private static ModuleBuilder module;
+		private static int adapterCount;
+
+		public static Type GetDelegateReturnType(Type delegateType)
+		{
+			return delegateType.GetMethod("Invoke").ReturnType;
+		}
+
+		public static Type[] GetDelegateParameterTypes(Type delegateType)
+		{
+			return delegateType.GetMethod("Invoke").GetParameters().Select(p => p.ParameterType).ToArray();
+		}
+
+		/// <summary>
+		/// Emits a new type with a public parameterless constructor, a public field <c>adapt</c> of
+		/// <paramref name="adapterType"/> and a public method <c>Input</c> of the given signature. Input
+		/// boxes its arguments into an object[], calls <c>adapt.methodName(object[])</c> and returns
+		/// the result converted to <paramref name="returnType"/> (dropped for void).
+		/// </summary>
+		public static Type createDelegateAdapter(Type adapterType, string methodName, Type[] parameterTypes, Type returnType)
+		{
+			if (module == null)
+			{
+				AssemblyBuilder assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Zenlebex_Adapters"), AssemblyBuilderAccess.Run);
+				module = assembly.DefineDynamicModule("Zenlebex_Adapters");
+			}
+			TypeBuilder type = module.DefineType("Zenlebex_Adapter_" + (++adapterCount), TypeAttributes.Public | TypeAttributes.Class);
+			FieldBuilder adapt = type.DefineField("adapt", adapterType, FieldAttributes.Public);
+			type.DefineDefaultConstructor(MethodAttributes.Public);
+
+			ILGenerator il = type.DefineMethod("Input", MethodAttributes.Public, returnType, parameterTypes).GetILGenerator();
+			il.Emit(OpCodes.Ldarg_0);
+			il.Emit(OpCodes.Ldfld, adapt);
+			il.Emit(OpCodes.Ldc_I4, parameterTypes.Length);
+			il.Emit(OpCodes.Newarr, typeof(object));
+			for (int i = 0; i < parameterTypes.Length; i++)
+			{
+				il.Emit(OpCodes.Dup);
+				il.Emit(OpCodes.Ldc_I4, i);
+				il.Emit(OpCodes.Ldarg, i + 1);
+				if (parameterTypes[i].IsValueType)
+					il.Emit(OpCodes.Box, parameterTypes[i]);
+				il.Emit(OpCodes.Stelem_Ref);
+			}
+			il.Emit(OpCodes.Callvirt, adapterType.GetMethod(methodName, new Type[] { typeof(object[]) }));
+			if (returnType == typeof(void))
+				il.Emit(OpCodes.Pop);
+			else
+				il.Emit(OpCodes.Unbox_Any, returnType);
+			il.Emit(OpCodes.Ret);
+			return type.CreateType();
+		}
+	}
 }
