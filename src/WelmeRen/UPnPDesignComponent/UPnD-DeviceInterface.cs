@@ -481,7 +481,7 @@ public class WelmeRenNetControlDevice {
 		}
 		string[,] beans = designer.ListInstancesAndTypes();
 		for(int i = 0; i < beans.GetLength(0); i++) {
-			retval.AppendFormat("\t<instance type=\"{0}\" name=\"{1}\" />\r\n", beans[i, 0], beans[i, 1]);
+			retval.AppendFormat("\t<instance type=\"{0}\" name=\"{1}\" />\r\n", beans[i, 1], beans[i, 0]);
 		}
 		string[] links = designer.ListLinks();
 		for(int i = 0; i < links.Length; i++) {
@@ -563,8 +563,9 @@ public class WelmeRenNetControlDevice {
 	/// <param name="instName">The bean instance.</param>
 	/// <param name="propName">The name of the property.</param>
 	/// <param name="propValue">The new value of the property.</param>
-	public void SetPropertyValue(String instName, String propName, String propValue) {
-		designer.SetBeanPropertyValue(instName, propName, propValue);
+	/// <returns>"SUCCESS", or "Error" when the value could not be set.</returns>
+	public string SetPropertyValue(String instName, String propName, String propValue) {
+		return designer.SetBeanPropertyValue(instName, propName, propValue);
 	}
 
 	/// <summary>

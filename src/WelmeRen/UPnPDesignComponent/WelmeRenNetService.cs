@@ -361,11 +361,11 @@ namespace WelmeRen.UPnPDesignComponent
 			else
 				RetVal.Callbacks = null;
 							
-			// Part[2] is read as the destination and Part[3] as the event; a name with fewer than
-			// five parts throws here.
+			// Parts 1 to 4 are the source, the event, the destination and the method; a name with
+			// fewer than five parts throws here.
 			RetVal.Source = Part[1];
-			RetVal.Event = Part[3];
-			RetVal.Dest = Part[2];
+			RetVal.Event = Part[2];
+			RetVal.Dest = Part[3];
 			RetVal.Method = Part[4];
 
 			return RetVal;
@@ -441,10 +441,10 @@ namespace WelmeRen.UPnPDesignComponent
 			for(int i=0;i< Tmp.Length;++i)
 			{
 				// Each line is expected as "name(t1,t2)". An event with no parameters, such as
-				// "Fire()", leaves only tarr[0], so tarr[1] throws.
+				// "Fire()", leaves only tarr[0] and gets no types.
 				string[] tarr = Tmp[i].Split(new char[] {'(',')'},System.StringSplitOptions.RemoveEmptyEntries);
 				RetVal[i].Name = tarr[0];
-				RetVal[i].Types = tarr[1].Split(new char[] {','},System.StringSplitOptions.RemoveEmptyEntries);
+				RetVal[i].Types = tarr.Length > 1 ? tarr[1].Split(new char[] {','},System.StringSplitOptions.RemoveEmptyEntries) : new string[0];
 				
 				// Events have no return value, so ReturnType is always null here.
 				RetVal[i].ReturnType = null;
@@ -477,8 +477,8 @@ namespace WelmeRen.UPnPDesignComponent
 				string[] funcret = InfoSplit[0].Split(new char[] {'(',')'},System.StringSplitOptions.RemoveEmptyEntries);
 				RetVal[i].Name = funcret[0];
 				// As with events, a method that takes no arguments leaves funcret with one entry,
-				// and funcret[1] throws.
-				RetVal[i].Types = funcret[1].Split(new char[] {','},System.StringSplitOptions.RemoveEmptyEntries);
+				// and gets no types.
+				RetVal[i].Types = funcret.Length > 1 ? funcret[1].Split(new char[] {','},System.StringSplitOptions.RemoveEmptyEntries) : new string[0];
 			}
 
 			return RetVal;
