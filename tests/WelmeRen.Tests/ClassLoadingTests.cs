@@ -69,7 +69,7 @@ namespace WelmeRen.Tests
         {
             string personal = DirectoryManager.PersonalBeansRepository;
             Assert.EndsWith(Path.Combine("WelmeRen.NET", "Beans"), personal);
-            if (Directory.Exists(personal))
+            if (Directory.Exists(DirectoryManager.PersonalRepository))
                 return;
             Assert.Null(DirectoryManager.DefaultBeansRepositories());
             Directory.CreateDirectory(personal);
@@ -79,7 +79,7 @@ namespace WelmeRen.Tests
             }
             finally
             {
-                Directory.Delete(Path.GetDirectoryName(personal), true);
+                Directory.Delete(DirectoryManager.PersonalRepository, true);
             }
         }
 
