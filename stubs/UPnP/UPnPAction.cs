@@ -12,11 +12,9 @@ namespace OpenSource.UPnP
 
         public string Name;
         public readonly List<UPnPArgument> Arguments = new List<UPnPArgument>();
-        public readonly UPnPService ParentService;
 
         public UPnPAction(UPnPService parent)
         {
-            ParentService = parent;
         }
 
         /// <summary>Runs the SpecialCase handler when one is attached; false when there is none.</summary>

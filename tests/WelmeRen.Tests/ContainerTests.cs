@@ -118,6 +118,7 @@ namespace WelmeRen.Tests
             Assert.Equal(new[] { links[0] }, service.GetLinksTo("dst"));
             Assert.Equal(new[] { "dst" }, service.GetBeansLinkedFrom("src"));
             Assert.Equal(new[] { "dst" }, service.GetBeansLinkedTo("src"));
+            Assert.Equal(new[] { "NEW_LINK " + links[0], "NEW_LINK " + links[1] }, reports.Skip(2));
 
             reports.Clear();
             service.RemoveLink(links[1]);

@@ -9,24 +9,17 @@ namespace WelmeRen.ApplicationArchitecture
     public class CustomTypeDescriptor : System.ComponentModel.CustomTypeDescriptor
     {
         private Type beanType;
-        private object instance;
         private string name;
 
         public CustomTypeDescriptor(Type beanType, object instance, string name)
         {
             this.beanType = beanType;
-            this.instance = instance;
             this.name = name;
         }
 
         public override string GetComponentName()
         {
             return this.name;
-        }
-
-        public override object GetPropertyOwner(PropertyDescriptor pd)
-        {
-            return this.instance;
         }
 
         public override PropertyDescriptorCollection GetProperties()
