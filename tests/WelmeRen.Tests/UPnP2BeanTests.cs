@@ -45,7 +45,7 @@ namespace WelmeRen.Tests
             device.StopDevice();
         }
 
-        public void Got(string value)
+        void Got(string value)
         {
             received.Add(value);
         }
