@@ -1035,7 +1035,8 @@ internal sealed class DeflateCodec {
         public SlidingWindow(int size)
         {
             this.size = size;
-            this.buffer = new byte[size];
+            // Two bytes more, so the triple key of the last positions stays inside.
+            this.buffer = new byte[size + 2];
             count = 0;
         }
         /// <summary>

@@ -44,6 +44,20 @@ namespace WelmeRen.Tests
         }
 
         [Fact]
+        public void AWriteThatFillsTheWindowThenOneByteMoreComesOutStored()
+        {
+            byte[] data = new byte[65536];
+            new Random(11).NextBytes(data);
+            MemoryStream output = new MemoryStream();
+            using (DeflateCodec.DeflateOutputStream stream = new DeflateCodec.DeflateOutputStream(output, true))
+            {
+                stream.Write(data, 0, 65535);
+                stream.Write(data, 65535, 1);
+            }
+            Assert.InRange(output.Length, data.Length + 1, data.Length + 40);
+        }
+
+        [Fact]
         public void ShortTextComesOutWithFixedCodes()
         {
             byte[] packed = Compress(Encoding.ASCII.GetBytes("turn the lamp on"));
