@@ -4,6 +4,7 @@ using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.CSharp;
 using OpenSource.UPnP;
@@ -118,6 +119,14 @@ namespace WelmeRen.Tests
             type.GetMethod("Describe").Invoke(proxy, new object[] { "red" });
             service.SetStateVariable("Status", "on");
             Assert.Equal(new[] { "red lamp", "on" }, received);
+
+            // A proxy made while the device is stopped can act from its _DeviceOK handler.
+            device.StopDevice();
+            object late = Activator.CreateInstance(type);
+            type.GetEvent("_DeviceOK").AddEventHandler(late, (VoidDelegateHandler)(() => type.GetMethod("SetText").Invoke(late, new object[] { "late", 1 })));
+            device.StartDevice();
+            type.GetProperty("Uri").SetValue(late, device.LocationURL);
+            Assert.Equal(new[] { "hi2", "late1" }, lamp.Calls);
         }
 
         [Fact]
@@ -130,7 +139,9 @@ namespace WelmeRen.Tests
 
         public class Pinger
         {
+            public int Number;
             public void Ping() { }
+            public int Count() { return Number; }
         }
 
         [Fact]
@@ -139,8 +150,9 @@ namespace WelmeRen.Tests
             UPnPDevice twin = UPnPDevice.CreateRootDevice(1800, 1.0, "/");
             foreach (string id in new[] { "A", "B" })
             {
-                UPnPService s = new UPnPService(1.0, id, id, true, new Pinger());
+                UPnPService s = new UPnPService(1.0, id, id, true, new Pinger { Number = id[0] });
                 s.AddMethod("Ping");
+                s.AddMethod("Count");
                 twin.AddService(s);
             }
             twin.StartDevice();
@@ -153,6 +165,17 @@ namespace WelmeRen.Tests
                 Type type = Compile(new UPnPProxyCodeGenerator("Proxies", "Twin", false, false).GenerateCode(tree), "Proxies.Twin");
                 Assert.NotNull(type.GetMethod("Ping"));
                 Assert.NotNull(type.GetMethod("_B_Ping"));
+
+                object proxy = Activator.CreateInstance(type);
+                List<string> counts = new List<string>();
+                foreach (string name in new[] { "Count", "_B_Count" })
+                {
+                    Action<int> got = value => counts.Add(name + "=" + value);
+                    EventInfo ev = type.GetEvent(name + "_Return");
+                    ev.AddEventHandler(proxy, Delegate.CreateDelegate(ev.EventHandlerType, got.Target, got.Method));
+                    type.GetMethod(name).Invoke(proxy, null);
+                }
+                Assert.Equal(new[] { "Count=65", "_B_Count=66" }, counts);
             }
             finally
             {

@@ -225,7 +225,6 @@ namespace WelmeRen.UPnP2Bean
             CodeConditionStatement _deviceOkCondition = new CodeConditionStatement(new CodeBinaryOperatorExpression(new CodeEventReferenceExpression(new CodeThisReferenceExpression(), _DeviceOK.Name), CodeBinaryOperatorType.IdentityInequality, new CodePrimitiveExpression()), _deviceOkCall);
             _FireDeviceOk.Statements.Add(_deviceAssign);
             _FireDeviceOk.Statements.Add(_connectedAssign);
-            _FireDeviceOk.Statements.Add(_deviceOkCondition);
             ctd.Members.Add(_FireDeviceOk);
 
             /* Device failure callback */
@@ -345,6 +344,8 @@ namespace WelmeRen.UPnP2Bean
                     GenerateServiceClass(sn, d, _deviceField, _FireDeviceOk, _FuncIDParser , ctd, cn);
                 }
             }
+            // _DeviceOK is raised once the services are set and subscribed, so its handlers can act.
+            _FireDeviceOk.Statements.Add(_deviceOkCondition);
         }
 
         /// <summary>
@@ -624,12 +625,12 @@ namespace WelmeRen.UPnP2Bean
 
                         InvokeReturnHandlerEvent = new CodeMemberEvent();
                         InvokeReturnHandlerEvent.Attributes = MemberAttributes.Public;
-                        InvokeReturnHandlerEvent.Name = un.Name + "_Return";
+                        InvokeReturnHandlerEvent.Name = _Action.Name + "_Return";
                         InvokeReturnHandlerEvent.Type = new CodeTypeReference(InvokeReturnHandlerDelegate.Name);
 
                         /* Declare methods to receive InvokeAsync return - WARNING ONLY ONE CALL BACK IS GENERATED*/
                         InvokeSuccess = new CodeMemberMethod();
-                        InvokeSuccess.Name = un.Name + "InvokeSuccess";
+                        InvokeSuccess.Name = _Action.Name + "InvokeSuccess";
                         InvokeSuccess.Attributes = MemberAttributes.Private;
                         InvokeSuccess.ReturnType = new CodeTypeReference(typeof(void));
                         InvokeSuccess.Parameters.Add(new CodeParameterDeclarationExpression(typeof(OpenSource.UPnP.UPnPService), "sender"));
@@ -645,7 +646,7 @@ namespace WelmeRen.UPnP2Bean
                         InvokeSuccess.Statements.Add(_ifEvExist);
 
                         InvokeError = new CodeMemberMethod();
-                        InvokeError.Name = un.Name + "InvokeError";
+                        InvokeError.Name = _Action.Name + "InvokeError";
                         InvokeError.Attributes = MemberAttributes.Private;
                         InvokeError.ReturnType = new CodeTypeReference(typeof(void));
                         InvokeError.Parameters.Add(new CodeParameterDeclarationExpression(typeof(OpenSource.UPnP.UPnPService), "sender"));
