@@ -147,6 +147,13 @@ namespace WelmeRen.Tests
             counting.Output += args => ((string)args[0]).Length;
             Hook(sample, "Counting", counting.getAdapter());
             Assert.Equal(5, sample.Count("hello"));
+
+            // A generic side that answers null (here a void method) gives the return type's default.
+            Sample quiet = new Sample();
+            adap_standard_to_generic unanswered = new adap_standard_to_generic(typeof(Sample), "Counting");
+            unanswered.Output += new adap_generic_to_standard(quiet, "Nothing").input;
+            Hook(quiet, "Counting", unanswered.getAdapter());
+            Assert.Equal(0, quiet.Count("hello"));
         }
 
         [Fact]
@@ -174,6 +181,19 @@ namespace WelmeRen.Tests
             Assert.Equal(new Point(5, 6), button.Location);
             Assert.Equal(new Point(40, 50), descriptor.GetProperties(new Attribute[0])["Location"].GetValue(button));
             Assert.Same(descriptor.GetProperties()["Text"], TypeDescriptor.GetProperties(typeof(Button))["Text"]);
+
+            // The designer edits the bean through the descriptor in a property grid.
+            using (Form form = new Form())
+            using (PropertyGrid grid = new PropertyGrid())
+            {
+                form.Controls.Add(grid);
+                form.Show();
+                grid.SelectedObject = descriptor;
+                GridItem item = grid.SelectedGridItem;
+                while (item.Parent != null) item = item.Parent;
+                GridItem edited = item.GridItems.Cast<GridItem>().SelectMany(c => c.GridItems.Cast<GridItem>()).Single(i => i.Label == "Location");
+                Assert.Equal(new Point(40, 50), edited.Value);
+            }
         }
 
         [Fact]

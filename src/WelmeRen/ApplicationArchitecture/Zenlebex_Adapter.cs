@@ -239,7 +239,7 @@ namespace WelmeRen.ApplicationArchitecture
 		/// Emits a new type with a public parameterless constructor, a public field <c>adapt</c> of
 		/// <paramref name="adapterType"/> and a public method <c>Input</c> of the given signature. Input
 		/// boxes its arguments into an object[], calls <c>adapt.methodName(object[])</c> and returns
-		/// the result converted to <paramref name="returnType"/> (dropped for void).
+		/// the result as <paramref name="returnType"/> (its default when it is not of that type, dropped for void).
 		/// </summary>
 		public static Type createDelegateAdapter(Type adapterType, string methodName, Type[] parameterTypes, Type returnType)
 		{
@@ -261,7 +261,7 @@ namespace WelmeRen.ApplicationArchitecture
 			{
 				il.Emit(OpCodes.Dup);
 				il.Emit(OpCodes.Ldc_I4, i);
-				il.Emit(OpCodes.Ldarg, i + 1);
+				il.Emit(OpCodes.Ldarg, (short)(i + 1));
 				if (parameterTypes[i].IsValueType)
 					il.Emit(OpCodes.Box, parameterTypes[i]);
 				il.Emit(OpCodes.Stelem_Ref);
@@ -270,9 +270,17 @@ namespace WelmeRen.ApplicationArchitecture
 			if (returnType == typeof(void))
 				il.Emit(OpCodes.Pop);
 			else
-				il.Emit(OpCodes.Unbox_Any, returnType);
+				il.Emit(OpCodes.Call, typeof(Zenlebex_Adapter).GetMethod("ResultOf").MakeGenericMethod(returnType));
 			il.Emit(OpCodes.Ret);
 			return type.CreateType();
+		}
+
+		/// <summary>
+		/// The generic handler's result when it is of the return type, that type's default otherwise.
+		/// </summary>
+		public static T ResultOf<T>(object result)
+		{
+			return result is T ? (T)result : default(T);
 		}
 	}
 }
