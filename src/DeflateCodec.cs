@@ -175,6 +175,9 @@ internal sealed class DeflateCodec {
             }
             base.Close();
         }
+        public override void Close() {
+            ((System.IDisposable)this).Dispose();
+        }
     }
     /// <summary>
     /// A Deflate compression engine.
@@ -333,8 +336,8 @@ internal sealed class DeflateCodec {
                 this.bitWriter.WriteBits(DeflateEncoder.FinalBlockCode, DeflateEncoder.LiteralBits);
                 // Align to a byte boundary.
                 this.bitWriter.FlushBits();
-                // And output a zero length.
-                this.bitWriter.WriteBits(0, 16);
+                // And output a zero length, XORed with the key.
+                this.bitWriter.WriteBits(0 ^ DeflateEncoder.StoredXorKey, 16);
             } else {
                 this.bitWriter.WriteBits(DeflateEncoder.FixedBlockCode, DeflateEncoder.LiteralBits);
                 // Write the end-of-block code.

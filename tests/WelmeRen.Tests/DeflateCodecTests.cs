@@ -58,6 +58,17 @@ namespace WelmeRen.Tests
         }
 
         [Fact]
+        public void FlushWritesAKeyedEmptyStoredBlockAndCloseThroughAStreamWritesTheFinalBlock()
+        {
+            MemoryStream output = new MemoryStream();
+            Stream stream = new DeflateCodec.DeflateOutputStream(output, true);
+            stream.Flush();
+            stream.Close();
+            // Tag 13, the length 0 XORed with 57412; then the empty final fixed block.
+            Assert.Equal(new byte[] { 13 << 1, 0x44, 0xE0, 0x13, 0x00 }, output.ToArray());
+        }
+
+        [Fact]
         public void ShortTextComesOutWithFixedCodes()
         {
             byte[] packed = Compress(Encoding.ASCII.GetBytes("turn the lamp on"));
