@@ -145,7 +145,7 @@ namespace WelmeRen.Tests
         }
 
         [Fact]
-        public void ActionsOfTheSameNameInTwoServicesGetDistinctMethods()
+        public void ActionsAndEventedVariablesOfTheSameNameInTwoServicesGetDistinctMembers()
         {
             UPnPDevice twin = UPnPDevice.CreateRootDevice(1800, 1.0, "/");
             foreach (string id in new[] { "A", "B" })
@@ -153,6 +153,7 @@ namespace WelmeRen.Tests
                 UPnPService s = new UPnPService(1.0, id, id, true, new Pinger { Number = id[0] });
                 s.AddMethod("Ping");
                 s.AddMethod("Count");
+                s.AddStateVariable(new UPnPStateVariable("Level", typeof(int), true));
                 twin.AddService(s);
             }
             twin.StartDevice();
@@ -168,14 +169,16 @@ namespace WelmeRen.Tests
 
                 object proxy = Activator.CreateInstance(type);
                 List<string> counts = new List<string>();
-                foreach (string name in new[] { "Count", "_B_Count" })
+                foreach (string name in new[] { "Count", "_B_Count", "Level", "_B_Level" })
                 {
                     Action<int> got = value => counts.Add(name + "=" + value);
-                    EventInfo ev = type.GetEvent(name + "_Return");
+                    EventInfo ev = type.GetEvent(name + (name.EndsWith("Count") ? "_Return" : "_Event"));
                     ev.AddEventHandler(proxy, Delegate.CreateDelegate(ev.EventHandlerType, got.Target, got.Method));
-                    type.GetMethod(name).Invoke(proxy, null);
+                    if (name.EndsWith("Count"))
+                        type.GetMethod(name).Invoke(proxy, null);
                 }
-                Assert.Equal(new[] { "Count=65", "_B_Count=66" }, counts);
+                twin.Services[1].SetStateVariable("Level", 7);
+                Assert.Equal(new[] { "Count=65", "_B_Count=66", "_B_Level=7" }, counts);
             }
             finally
             {

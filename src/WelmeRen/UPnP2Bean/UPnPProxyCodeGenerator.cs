@@ -460,8 +460,14 @@ namespace WelmeRen.UPnP2Bean
             // A checked node that is missing from the service description is skipped silently.
             if (usv == null)
                 return;
+            // A variable name that an earlier service already evented takes the service field name
+            // as prefix, as a colliding action does.
+            string _svName = childNode.Name;
+            foreach (CodeTypeMember m in ctd.Members)
+                if (m.Name == "_" + childNode.Name + "_Subscription")
+                    _svName = _SubscribemememberField.Name + "_" + childNode.Name;
             /* Declare UPnP state variable member variable */
-            CodeMemberField _svField = new CodeMemberField(typeof(OpenSource.UPnP.UPnPStateVariable), "_" + childNode.Name + "_Subscription");
+            CodeMemberField _svField = new CodeMemberField(typeof(OpenSource.UPnP.UPnPStateVariable), "_" + _svName + "_Subscription");
             _svField.Attributes = MemberAttributes.Private;
             _svField.InitExpression = new CodePrimitiveExpression();
             int _nref = ctd.Members.Add(_svField);
@@ -478,8 +484,7 @@ namespace WelmeRen.UPnP2Bean
             _FireSubscribeServiceOK.Statements.Add(_sAssign);
 
             // The delegate name uses the reduced service ID, so handler types stay distinct across
-            // services. The event name uses only the variable name, so two services evented on the
-            // same variable name would clash.
+            // services.
             CodeTypeDelegate _del = new CodeTypeDelegate("_" + Identifier(upnpservice.ServiceID) +"_" + childNode.Name + "_Handler");
             _del.Attributes = MemberAttributes.Public;
             _del.ReturnType = new CodeTypeReference(typeof(void));
@@ -488,12 +493,12 @@ namespace WelmeRen.UPnP2Bean
 
             CodeMemberEvent _ev = new CodeMemberEvent();
             _ev.Attributes = MemberAttributes.Public;
-            _ev.Name = childNode.Name + "_Event";
+            _ev.Name = _svName + "_Event";
             _ev.Type = new CodeTypeReference(_del.Name);
             ctd.Members.Add(_ev);
 
             CodeMemberMethod _EvAction = new CodeMemberMethod();
-            _EvAction.Name = "Fire_" + childNode.Name + "_Evented";
+            _EvAction.Name = "Fire_" + _svName + "_Evented";
             _EvAction.Attributes = MemberAttributes.Private;
             _EvAction.ReturnType = new CodeTypeReference(typeof(void));
             _EvAction.Parameters.Add(new CodeParameterDeclarationExpression(typeof(OpenSource.UPnP.UPnPStateVariable), "sender"));
