@@ -68,11 +68,17 @@ namespace WelmeRen.Tests
         public void ControllerReportsTheContainerAddedAndRemoved()
         {
             string udn = service.getParentDevice().UniqueDeviceName;
+            // A second controller, one that does not subscribe, shares the container's service.
+            WelmeRenNetController quiet = new WelmeRenNetController(false);
+            Assert.Contains(service, quiet.Services);
             device.Stop();
             Assert.Equal(new[] { "container- " + udn }, reports);
             Assert.DoesNotContain(service, controller.Services);
             device.Start();
             Assert.Equal("container+ " + udn, reports.Last());
+            // The first controller still follows the container's events.
+            controller.Services.Single(s => s.getParentDevice().UniqueDeviceName == udn).CreateBean(Void, "v");
+            Assert.Equal("NEW_BEAN v " + Void, reports.Last());
         }
 
         [Fact]

@@ -35,7 +35,7 @@ public class WelmeRenNetController {
     private Container_Type handlerOnContainer_LoadType;
     private Container_Type handlerOnContainer_UnloadType;
     private UPnPSmartControlPoint scp;
-    protected static bool subscribeToContainers = true;
+    protected bool subscribeToContainers = true;
 
     public WelmeRenNetController()
         : this(true) {
@@ -136,8 +136,12 @@ public class WelmeRenNetController {
         if (DeviceIsContainer(sender, device)) {
             Print("WelmeRen Container found (" + device.FriendlyName
                     + ")");
-            WelmeRenNetService s = new WelmeRenNetService(device.GetService("StructuralService"));
-            allServices.Add(device.UniqueDeviceName, s);
+            // A container that another controller already registered keeps its one service.
+            WelmeRenNetService s;
+            if (!allServices.TryGetValue(device.UniqueDeviceName, out s)) {
+                s = new WelmeRenNetService(device.GetService("StructuralService"));
+                allServices.Add(device.UniqueDeviceName, s);
+            }
             s._subscribe(300);
             if (subscribeToContainers) {
                 s.OnStateVariable_output += new WelmeRenNetService.StateVariableModifiedHandler_output(s_OnStateVariable_output);
@@ -167,7 +171,7 @@ public class WelmeRenNetController {
               selectedService = null;
             }
             allServices.Remove(device.UniqueDeviceName);
-            s.Dispose();
+            if (s != null) s.Dispose();
         }
         else {
     Print("Device exited (" + device.FriendlyName + ")");
