@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using WelmeRen.ApplicationArchitecture;
 using Xunit;
@@ -30,6 +32,7 @@ namespace WelmeRen.Tests
         public Sample Self() { return this; }
         public void Speak(string text, int count) { Spoken(text, count); }
         public int Count(string text) { return Counting(text); }
+        public int Size(System.Collections.ICollection items, int? extra) { return items.Count + extra.Value; }
     }
 
     /// <summary>Sample as a later version, with Take renamed.</summary>
@@ -163,6 +166,11 @@ namespace WelmeRen.Tests
             Assert.Equal("x,", new adap_generic_to_standard(sample, "Join").input("x"));
             new adap_generic_to_standard(sample, "Two").input(4, 2, 9);
             Assert.Equal(42, sample.Value);
+            // An argument that is of an interface or a nullable parameter's type is passed as it is,
+            // with no error dialog (that would wait for a click: the call runs aside).
+            Task<object> size = Task.Run(() => new adap_generic_to_standard(sample, "Size").input(new List<string> { "a", "b" }, 3));
+            Assert.True(size.Wait(10000));
+            Assert.Equal(5, size.Result);
             adap_generic_to_standard missing = new adap_generic_to_standard(sample, "Missing");
             object answer = missing.input("x");
             Assert.NotNull(answer);

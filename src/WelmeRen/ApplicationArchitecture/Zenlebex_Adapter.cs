@@ -179,7 +179,7 @@ namespace WelmeRen.ApplicationArchitecture
 						{
 							local_o[n] = null;
 						}
-						else if ( arg.GetType().IsSubclassOf( mi_the_pi.ParameterType ) || mi_the_pi.ParameterType.Equals( arg.GetType() ) )
+						else if ( mi_the_pi.ParameterType.IsInstanceOfType( arg ) )
 						{
 							local_o[n] = arg;
 						}
