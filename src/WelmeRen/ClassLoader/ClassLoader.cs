@@ -30,7 +30,9 @@ namespace WelmeRen.ClassLoader {
             LinkedList<Type> types = new LinkedList<Type>();
 
             // Reflection-only loads do not resolve dependencies by themselves; this handler
-            // supplies them by display name. It is added again on every call.
+            // supplies them by display name. It is added once per loader, however many calls.
+            AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve -=
+                new ResolveEventHandler(this.OnResolveAssembly);
             AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve +=
                 new ResolveEventHandler(this.OnResolveAssembly);
 

@@ -121,9 +121,10 @@ namespace WelmeRen.Util
 #endif
 
 			//2. Custom Delegate
-			if(m_LogEvent != null)
+			LogDelegate logEvent = m_LogEvent;
+			if(logEvent != null)
 			{
-				m_LogEvent(level, msg, args);
+				logEvent(level, msg, args);
 			}
 		}
 
