@@ -341,7 +341,7 @@ internal sealed class DeflateCodec {
             } else {
                 this.bitWriter.WriteBits(DeflateEncoder.FixedBlockCode, DeflateEncoder.LiteralBits);
                 // Write the end-of-block code.
-                HuffmanCode code = aa.np[256];
+                HuffmanCode code = DeflateTables.FixedLiteralCodes[256];
                 this.bitWriter.WriteReversedBits(code.Code, code.CodeLength);
             }
             // On the final block flush the remaining bits.
@@ -391,16 +391,16 @@ internal sealed class DeflateCodec {
             int extraBitCount;
             this.CountSymbols(tokens, out literalCounts, out distanceCounts, out extraBitCount);
             // Generate the Huffman tables based on chars and distances.
-            int[] literalLengths = aa.oi(literalCounts);
-            int[] distanceLengths = aa.oi(distanceCounts);
+            int[] literalLengths = DeflateTables.CodeLengths(literalCounts);
+            int[] distanceLengths = DeflateTables.CodeLengths(distanceCounts);
             int storedBits = (4 + count) * 8;
             if (this.bitWriter.PendingBits < 3) {
                 storedBits += 5 + this.bitWriter.PendingBits;
             } else {
                 storedBits += this.bitWriter.PendingBits - 3;
             }
-            int dynamicBits = aa.nx(literalLengths, literalCounts) + aa.nx(distanceLengths, distanceCounts) + extraBitCount;
-            int fixedBits = aa.ny(literalCounts, distanceCounts) + extraBitCount;
+            int dynamicBits = DeflateTables.CodedBits(literalLengths, literalCounts) + DeflateTables.CodedBits(distanceLengths, distanceCounts) + extraBitCount;
+            int fixedBits = DeflateTables.FixedCodedBits(literalCounts, distanceCounts) + extraBitCount;
             bool useFixed = fixedBits <= dynamicBits || !(storedBits > dynamicBits);
             int dynamicTotal;
             if (!useFixed) {
@@ -427,16 +427,16 @@ internal sealed class DeflateCodec {
                 if (useFixed) {
                     // Write the fixed tree preamble.
                     this.bitWriter.WriteBits(DeflateEncoder.FixedBlockCode, DeflateEncoder.LiteralBits);
-                    literalCodes = aa.np;
-                    distanceCodes = aa.nq;
+                    literalCodes = DeflateTables.FixedLiteralCodes;
+                    distanceCodes = DeflateTables.FixedDistanceCodes;
                 } else {
                     // Write the dynamic tree preamble.
                     this.bitWriter.WriteBits(DeflateEncoder.DynamicBlockCode, DeflateEncoder.LiteralBits);
                     // Also writes the code lengths.
                     this.WriteDynamicTrees(literalLengths, distanceLengths);
                     // Generate codes from the tables.
-                    literalCodes = aa.nz(literalLengths);
-                    distanceCodes = aa.nz(distanceLengths);
+                    literalCodes = DeflateTables.CanonicalCodes(literalLengths);
+                    distanceCodes = DeflateTables.CanonicalCodes(distanceLengths);
                 }
                 // Encode the block using the chosen codes.
                 this.WriteTokens(tokens, literalCodes, distanceCodes);
@@ -510,7 +510,7 @@ internal sealed class DeflateCodec {
             System.Array.Copy((System.Array)literalLengths, 0, (System.Array)joined, 0, literalCount);
             System.Array.Copy((System.Array)distanceLengths, 0, (System.Array)joined, literalCount, distanceCount);
             // Encode the joined code lengths.
-            int[] encoded = aa.ok(joined, 0, joined.Length);
+            int[] encoded = DeflateTables.RunLengthEncode(joined, 0, joined.Length);
             // Count the lengths and prepare for a tree of those lengths.
             int index;
             for (index = 0; index < encoded.Length; index++) {
@@ -521,9 +521,9 @@ internal sealed class DeflateCodec {
                 }
             }
             // Create codes for the code length table.
-            int[] codeLengthLengths = aa.oh(lengthCounts, 7);
+            int[] codeLengthLengths = DeflateTables.CodeLengths(lengthCounts, 7);
             // Transmit the lengths of the Huffman length table. Not data.
-            int[] order = aa.ns;
+            int[] order = DeflateTables.CodeLengthOrder;
             int orderCount = 19;
             while (orderCount > 4 && codeLengthLengths[order[orderCount - 1]] == 0) {
                 orderCount--;
@@ -536,7 +536,7 @@ internal sealed class DeflateCodec {
             // Number of code length codes less 4.
             int lengthHeader = orderCount - 4;
             // Transmit the lengths.
-            HuffmanCode[] codeLengthCodes = aa.nz(codeLengthLengths);
+            HuffmanCode[] codeLengthCodes = DeflateTables.CanonicalCodes(codeLengthLengths);
             this.bitWriter.WriteBits(literalHeader, 5);
             this.bitWriter.WriteBits(distanceHeader, 5);
             this.bitWriter.WriteBits(lengthHeader, 4);
@@ -552,7 +552,7 @@ internal sealed class DeflateCodec {
                 if (symbol >= 16) {
                     // Output the extra bits of a repeat symbol.
                     k++;
-                    this.bitWriter.WriteBits(encoded[k], aa.oj(symbol));
+                    this.bitWriter.WriteBits(encoded[k], DeflateTables.RepeatExtraBits(symbol));
                 }
             }
         }
@@ -568,12 +568,12 @@ internal sealed class DeflateCodec {
                 literalCount--;
             }
             // Encode the literal lengths.
-            int[] literalEncoded = aa.ok(literalLengths, 0, literalCount);
+            int[] literalEncoded = DeflateTables.RunLengthEncode(literalLengths, 0, literalCount);
             int index;
             for (index = 0; index < literalEncoded.Length; index++) {
                 lengthCounts[literalEncoded[index]]++;
                 if (literalEncoded[index] >= 16) {
-                    extraBitCount += aa.oj(literalEncoded[index]);
+                    extraBitCount += DeflateTables.RepeatExtraBits(literalEncoded[index]);
                     index++;
                 }
             }
@@ -581,18 +581,18 @@ internal sealed class DeflateCodec {
             while (distanceCount > 1 && distanceLengths[distanceCount - 1] == 0) {
                 distanceCount--;
             }
-            int[] distanceEncoded = aa.ok(distanceLengths, 0, distanceCount);
+            int[] distanceEncoded = DeflateTables.RunLengthEncode(distanceLengths, 0, distanceCount);
             int index2;
             for (index2 = 0; index2 < distanceEncoded.Length; index2++) {
                 lengthCounts[distanceEncoded[index2]]++;
                 if (distanceEncoded[index2] >= 16) {
-                    extraBitCount += aa.oj(distanceEncoded[index2]);
+                    extraBitCount += DeflateTables.RepeatExtraBits(distanceEncoded[index2]);
                     index2++;
                 }
             }
-            int[] codeLengthLengths = aa.oi(lengthCounts);
-            int codeBits = aa.nx(lengthCounts, codeLengthLengths);
-            int[] order = aa.ns;
+            int[] codeLengthLengths = DeflateTables.CodeLengths(lengthCounts);
+            int codeBits = DeflateTables.CodedBits(lengthCounts, codeLengthLengths);
+            int[] order = DeflateTables.CodeLengthOrder;
             // Trailing zero code lengths are not output, so skip them.
             int orderCount = 19;
             while (orderCount > 4 && codeLengthLengths[order[orderCount - 1]] == 0) {
@@ -1139,9 +1139,9 @@ internal sealed class DeflateCodec {
             // Split the length and the distance into a code
             // and the bits after it.
             int lengthCode, lengthExtra, lengthExtraBits;
-            aa.of(length, out lengthCode, out lengthExtra, out lengthExtraBits);
+            DeflateTables.LengthCode(length, out lengthCode, out lengthExtra, out lengthExtraBits);
             int distanceCode, distanceExtra, distanceExtraBits;
-            aa.og(distance, out distanceCode, out distanceExtra, out distanceExtraBits);
+            DeflateTables.DistanceCode(distance, out distanceCode, out distanceExtra, out distanceExtraBits);
             this.symbols.Add((object)(ushort)lengthCode);
             this.symbols.Add((object)(ushort)lengthExtra);
             this.extraBits.Add((object)(byte)lengthExtraBits);

@@ -1,39 +1,39 @@
 /// <summary>
 /// Tables and Huffman helpers of the deflate encoder in DeflateCodec.
 /// </summary>
-internal static class aa {
+internal static class DeflateTables {
     /// <summary>
     /// The fixed literal/length codes (not yet reversed).
     /// </summary>
-    internal static readonly HuffmanCode[] np;
+    internal static readonly HuffmanCode[] FixedLiteralCodes;
     /// <summary>
     /// The fixed distance codes: 5 bits each.
     /// </summary>
-    internal static readonly HuffmanCode[] nq;
+    internal static readonly HuffmanCode[] FixedDistanceCodes;
     /// <summary>
     /// The order in which the code length code lengths are sent.
     /// </summary>
-    internal static readonly int[] ns = new int[] { 16, 17, 18, 0, 8, 7, 9, 6, 10, 5, 11, 4, 12, 3, 13, 2, 14, 1, 15 };
+    internal static readonly int[] CodeLengthOrder = new int[] { 16, 17, 18, 0, 8, 7, 9, 6, 10, 5, 11, 4, 12, 3, 13, 2, 14, 1, 15 };
     private static readonly int[] lengthBase = new int[] { 3, 4, 5, 6, 7, 8, 9, 10, 11, 13, 15, 17, 19, 23, 27, 31, 35, 43, 51, 59, 67, 83, 99, 115, 131, 163, 195, 227, 258 };
     private static readonly int[] lengthExtraBits = new int[] { 0, 0, 0, 0, 0, 0, 0, 0, 1, 1, 1, 1, 2, 2, 2, 2, 3, 3, 3, 3, 4, 4, 4, 4, 5, 5, 5, 5, 0 };
     private static readonly int[] distanceBase = new int[] { 1, 2, 3, 4, 5, 7, 9, 13, 17, 25, 33, 49, 65, 97, 129, 193, 257, 385, 513, 769, 1025, 1537, 2049, 3073, 4097, 6145, 8193, 12289, 16385, 24577 };
-    static aa() {
+    static DeflateTables() {
         int[] literalLengths = new int[288];
         for (int i = 0; i < 288; i++) {
             literalLengths[i] = i < 144 ? 8 : (i < 256 ? 9 : (i < 280 ? 7 : 8));
         }
-        np = nz(literalLengths);
+        FixedLiteralCodes = CanonicalCodes(literalLengths);
         int[] distanceLengths = new int[30];
         for (int i = 0; i < 30; i++) {
             distanceLengths[i] = 5;
         }
-        nq = nz(distanceLengths);
+        FixedDistanceCodes = CanonicalCodes(distanceLengths);
     }
     /// <summary>
     /// Huffman code lengths for the symbol counts, none longer than maxBits; unused symbols get 0,
     /// a lone used symbol gets 1.
     /// </summary>
-    internal static int[] oh(int[] counts, int maxBits) {
+    internal static int[] CodeLengths(int[] counts, int maxBits) {
         int[] lengths = new int[counts.Length];
         System.Collections.Generic.List<int> used = new System.Collections.Generic.List<int>();
         for (int i = 0; i < counts.Length; i++) {
@@ -85,13 +85,13 @@ internal static class aa {
             }
         }
     }
-    internal static int[] oi(int[] counts) {
-        return oh(counts, 15);
+    internal static int[] CodeLengths(int[] counts) {
+        return CodeLengths(counts, 15);
     }
     /// <summary>
     /// Canonical Huffman codes for the code lengths.
     /// </summary>
-    internal static HuffmanCode[] nz(int[] lengths) {
+    internal static HuffmanCode[] CanonicalCodes(int[] lengths) {
         int[] lengthCounts = new int[16];
         foreach (int length in lengths) {
             if (length > 0) {
@@ -113,7 +113,7 @@ internal static class aa {
         }
         return codes;
     }
-    internal static int nx(int[] a, int[] b) {
+    internal static int CodedBits(int[] a, int[] b) {
         int sum = 0;
         for (int i = 0; i < a.Length; i++) {
             sum += a[i] * b[i];
@@ -123,13 +123,13 @@ internal static class aa {
     /// <summary>
     /// The bits of a block's symbols under the fixed codes.
     /// </summary>
-    internal static int ny(int[] literalCounts, int[] distanceCounts) {
+    internal static int FixedCodedBits(int[] literalCounts, int[] distanceCounts) {
         int bits = 0;
         for (int i = 0; i < literalCounts.Length; i++) {
-            bits += literalCounts[i] * np[i].CodeLength;
+            bits += literalCounts[i] * FixedLiteralCodes[i].CodeLength;
         }
         for (int i = 0; i < distanceCounts.Length; i++) {
-            bits += distanceCounts[i] * nq[i].CodeLength;
+            bits += distanceCounts[i] * FixedDistanceCodes[i].CodeLength;
         }
         return bits;
     }
@@ -137,7 +137,7 @@ internal static class aa {
     /// Run-length codes the code lengths with 16 (repeat the previous), 17 and 18 (repeat zero),
     /// each repeat symbol followed by its extra value.
     /// </summary>
-    internal static int[] ok(int[] lengths, int offset, int count) {
+    internal static int[] RunLengthEncode(int[] lengths, int offset, int count) {
         System.Collections.Generic.List<int> encoded = new System.Collections.Generic.List<int>();
         int end = offset + count;
         int index = offset;
@@ -168,13 +168,13 @@ internal static class aa {
     /// <summary>
     /// The extra bits after a repeat symbol: 2 for 16, 3 for 17, 7 for 18.
     /// </summary>
-    internal static int oj(int symbol) {
+    internal static int RepeatExtraBits(int symbol) {
         return symbol == 16 ? 2 : (symbol == 17 ? 3 : 7);
     }
     /// <summary>
     /// The deflate length code (257 to 285) of a match length, with its extra value and bits.
     /// </summary>
-    internal static void of(int length, out int code, out int extra, out int extraBits) {
+    internal static void LengthCode(int length, out int code, out int extra, out int extraBits) {
         int i = lengthBase.Length - 1;
         while (lengthBase[i] > length) {
             i--;
@@ -186,7 +186,7 @@ internal static class aa {
     /// <summary>
     /// The deflate distance code (0 to 29) of a match distance, with its extra value and bits.
     /// </summary>
-    internal static void og(int distance, out int code, out int extra, out int extraBits) {
+    internal static void DistanceCode(int distance, out int code, out int extra, out int extraBits) {
         int i = distanceBase.Length - 1;
         while (distanceBase[i] > distance) {
             i--;
