@@ -120,7 +120,7 @@ internal sealed class DeflateCodec {
                 this.encoder.WriteCompressedBlock(buffer, offset + position, count - position, false);
             } else {
                 // Save to the buffer.
-                System.Array.Copy((System.Array)buffer, offset, (System.Array)this.pendingData, this.pendingLength, count);
+                System.Array.Copy(buffer, offset, this.pendingData, this.pendingLength, count);
                 this.pendingLength += count;
                 if (this.pendingLength == 8192) {
                     // Buffer is full.
@@ -208,9 +208,9 @@ internal sealed class DeflateCodec {
             this.bitWriter = new DeflateCodec.BitWriter(stream);
             this.matchFinder = new DeflateCodec.MatchFinder();
         }
-        private static int literalBits = -1;
+        private static int blockTagBits = -1;
         private static int storedXorKey = -1;
-        private static int finalBlockCode = -1;
+        private static int storedBlockCode = -1;
         private static int fixedBlockCode = -1;
         private static int dynamicBlockCode = -1;
         /// <summary>
@@ -224,16 +224,16 @@ internal sealed class DeflateCodec {
         /// <summary>
         /// Number of bits in a block tag code.
         /// </summary>
-        public static int LiteralBits {
+        public static int BlockTagBits {
             get {
-                if (DeflateEncoder.literalBits == - 1) {
+                if (DeflateEncoder.blockTagBits == - 1) {
                     return 4;
                 } else {
-                    return DeflateEncoder.literalBits;
+                    return DeflateEncoder.blockTagBits;
                 }
             }
             set {
-                DeflateEncoder.literalBits = value;
+                DeflateEncoder.blockTagBits = value;
             }
         }
         /// <summary>
@@ -254,16 +254,16 @@ internal sealed class DeflateCodec {
         /// <summary>
         /// The stored block tag code.
         /// </summary>
-        public static int FinalBlockCode {
+        public static int StoredBlockCode {
             get {
-                if (DeflateEncoder.finalBlockCode == - 1) {
+                if (DeflateEncoder.storedBlockCode == - 1) {
                     return 13;
                 } else {
-                    return DeflateEncoder.finalBlockCode;
+                    return DeflateEncoder.storedBlockCode;
                 }
             }
             set {
-                DeflateEncoder.finalBlockCode = value;
+                DeflateEncoder.storedBlockCode = value;
             }
         }
         /// <summary>
@@ -309,19 +309,19 @@ internal sealed class DeflateCodec {
             while (index < tokens.symbols.Count) {
                 // Is it a literal? 
                 ushort symbol = (ushort)tokens.symbols[index];
-                if ((int)symbol <= 256) {
+                if (symbol <= 256) {
                     // Count each different char.
-                    literalCounts[(int)symbol]++;
+                    literalCounts[symbol]++;
                     // Skip a char.
                     index++;
                 } else {
                     // It is a token, count it.
-                    literalCounts[(int)symbol]++;
-                    distanceCounts[(int)(ushort)tokens.symbols[index + 2]]++;
+                    literalCounts[symbol]++;
+                    distanceCounts[(ushort)tokens.symbols[index + 2]]++;
                     // Skip a whole token.
                     index += 4;
                     // And account for its extra bits.
-                    extraBitCount = extraBitCount + ((byte)tokens.extraBits[extraIndex] + (byte)tokens.extraBits[extraIndex + 1]);
+                    extraBitCount += (byte)tokens.extraBits[extraIndex] + (byte)tokens.extraBits[extraIndex + 1];
                     extraIndex += 2;
                 }
             }
@@ -333,13 +333,13 @@ internal sealed class DeflateCodec {
             // Write the final block flag.
             this.bitWriter.WriteBit(last);
             if (stored) {
-                this.bitWriter.WriteBits(DeflateEncoder.FinalBlockCode, DeflateEncoder.LiteralBits);
+                this.bitWriter.WriteBits(DeflateEncoder.StoredBlockCode, DeflateEncoder.BlockTagBits);
                 // Align to a byte boundary.
                 this.bitWriter.FlushBits();
                 // And output a zero length, XORed with the key.
                 this.bitWriter.WriteBits(0 ^ DeflateEncoder.StoredXorKey, 16);
             } else {
-                this.bitWriter.WriteBits(DeflateEncoder.FixedBlockCode, DeflateEncoder.LiteralBits);
+                this.bitWriter.WriteBits(DeflateEncoder.FixedBlockCode, DeflateEncoder.BlockTagBits);
                 // Write the end-of-block code.
                 HuffmanCode code = DeflateTables.FixedLiteralCodes[256];
                 this.bitWriter.WriteReversedBits(code.Code, code.CodeLength);
@@ -360,7 +360,7 @@ internal sealed class DeflateCodec {
             // Write the final block flag.
             this.bitWriter.WriteBit(last);
             // Output the stored block tag.
-            this.bitWriter.WriteBits(DeflateEncoder.FinalBlockCode, DeflateEncoder.LiteralBits);
+            this.bitWriter.WriteBits(DeflateEncoder.StoredBlockCode, DeflateEncoder.BlockTagBits);
             // Align to a byte boundary.
             this.bitWriter.FlushBits();
             // Write the length, XORed with the key.
@@ -410,9 +410,9 @@ internal sealed class DeflateCodec {
             bool useStored = storedBits < fixedBits;
             // Write the final block flag.
             this.bitWriter.WriteBit(last);
-            if (useStored && useFixed != false) {
+            if (useStored && useFixed) {
                 // Output the block uncompressed.
-                this.bitWriter.WriteBits(DeflateEncoder.FinalBlockCode, DeflateEncoder.LiteralBits);
+                this.bitWriter.WriteBits(DeflateEncoder.StoredBlockCode, DeflateEncoder.BlockTagBits);
                 // Align to a byte boundary.
                 this.bitWriter.FlushBits();
                 // Write the length, XORed with the key.
@@ -426,12 +426,12 @@ internal sealed class DeflateCodec {
                 HuffmanCode[] literalCodes, distanceCodes;
                 if (useFixed) {
                     // Write the fixed tree preamble.
-                    this.bitWriter.WriteBits(DeflateEncoder.FixedBlockCode, DeflateEncoder.LiteralBits);
+                    this.bitWriter.WriteBits(DeflateEncoder.FixedBlockCode, DeflateEncoder.BlockTagBits);
                     literalCodes = DeflateTables.FixedLiteralCodes;
                     distanceCodes = DeflateTables.FixedDistanceCodes;
                 } else {
                     // Write the dynamic tree preamble.
-                    this.bitWriter.WriteBits(DeflateEncoder.DynamicBlockCode, DeflateEncoder.LiteralBits);
+                    this.bitWriter.WriteBits(DeflateEncoder.DynamicBlockCode, DeflateEncoder.BlockTagBits);
                     // Also writes the code lengths.
                     this.WriteDynamicTrees(literalLengths, distanceLengths);
                     // Generate codes from the tables.
@@ -478,7 +478,7 @@ internal sealed class DeflateCodec {
                     }
                     index += 2;
                     extraIndex++;
-                    code = distanceCodes[(int)(ushort)tokens.symbols[index]];
+                    code = distanceCodes[(ushort)tokens.symbols[index]];
                     this.bitWriter.WriteReversedBits(code.Code, code.CodeLength);
                     if ((byte)tokens.extraBits[extraIndex] > 0) {
                         this.bitWriter.WriteBits((ushort)tokens.symbols[index + 1], (byte)tokens.extraBits[extraIndex]);
@@ -507,8 +507,8 @@ internal sealed class DeflateCodec {
             }
             // Join the arrays up.
             int[] joined = new int[literalCount + distanceCount];
-            System.Array.Copy((System.Array)literalLengths, 0, (System.Array)joined, 0, literalCount);
-            System.Array.Copy((System.Array)distanceLengths, 0, (System.Array)joined, literalCount, distanceCount);
+            System.Array.Copy(literalLengths, 0, joined, 0, literalCount);
+            System.Array.Copy(distanceLengths, 0, joined, literalCount, distanceCount);
             // Encode the joined code lengths.
             int[] encoded = DeflateTables.RunLengthEncode(joined, 0, joined.Length);
             // Count the lengths and prepare for a tree of those lengths.
@@ -762,15 +762,15 @@ internal sealed class DeflateCodec {
                     }
                     DeflateCodec.MatchFinder.Match match = (DeflateCodec.MatchFinder.Match)candidate;
                     // Did we find a copy of the triple.
-                    bool emit = match.Length2 >= 3;
-                    if (emit && pos < count - 3 && match.Length2 < this.parameters.MaxLazyMatch) {
+                    bool emit = match.Length >= 3;
+                    if (emit && pos < count - 3 && match.Length < this.parameters.MaxLazyMatch) {
                         // See whether a match one char later is longer.
                         DeflateCodec.HashChain.ChainCursor nextCursor = chain.FindCandidate(data, start + pos + 1);
                         if (nextCursor != null) {
-                            DeflateCodec.MatchFinder.Match nextMatch = this.FindLongestMatch(data, start, count, pos + 1, nextCursor, match.Length2 + 1);
+                            DeflateCodec.MatchFinder.Match nextMatch = this.FindLongestMatch(data, start, count, pos + 1, nextCursor, match.Length + 1);
                             // Was there a better length found by waiting a
                             // character? Then output a char and drop this token.
-                            if (nextMatch.Length2 > match.Length2) {
+                            if (nextMatch.Length > match.Length) {
                                 delayed = nextMatch;
                                 emit = false;
                             }
@@ -778,11 +778,11 @@ internal sealed class DeflateCodec {
                     }
                     if (emit) {
                         // Output a token.
-                        tokens.AddMatch(pos - match.Distance, match.Length2);
+                        tokens.AddMatch(pos - match.Distance, match.Length);
                         // This place and every char skipped has a string.
                         chain.Insert(data, start + pos);
-                        pos += match.Length2;
-                        chain.Skip(match.Length2 - 1);
+                        pos += match.Length;
+                        chain.Skip(match.Length - 1);
                     } else {
                         // Output a literal.
                         tokens.AddLiteral(data[start + pos]);
@@ -849,16 +849,16 @@ internal sealed class DeflateCodec {
                     }
                 }
                 // Count the number of items seen.
-                if ((seen = seen + 1) >= chainLimit) {
+                if (++seen >= chainLimit) {
                     break;
                 }
             }
-            return new DeflateCodec.MatchFinder.Match() { Length2 = bestLength, Distance = bestPosition };
+            return new DeflateCodec.MatchFinder.Match() { Length = bestLength, Distance = bestPosition };
         }
         internal struct Match
         {
             public int Distance;
-            public int Length2;
+            public int Length;
         }
     }
     /// <summary>
@@ -926,7 +926,7 @@ internal sealed class DeflateCodec {
             // Prevent overflow if we never clear this data.
             int shift;
             int index;
-            if ((this.position = this.position + 1) >= 16777216)
+            if (++this.position >= 16777216)
             {
                 // Find the part of the window to clear.
                 shift = this.position - this.size;
@@ -1003,7 +1003,7 @@ internal sealed class DeflateCodec {
                     ushort step = this.chain.links[(this.chain.position - distance) % this.chain.size];
                     if (step != 0)
                     {
-                        this.distance += (int)step;
+                        this.distance += step;
                         if (distance <= this.chain.size)
                         {
                             return true;
@@ -1077,7 +1077,7 @@ internal sealed class DeflateCodec {
         /// </summary>
         public void Append(byte[] data, int offset, int length)
         {
-            System.Array.Copy((System.Array)data, offset, (System.Array)this.buffer, count, length);
+            System.Array.Copy(data, offset, this.buffer, count, length);
             count += length;
         }
         /// <summary>
@@ -1085,7 +1085,7 @@ internal sealed class DeflateCodec {
         /// </summary>
         public void Slide(int amount)
         {
-            System.Array.Copy((System.Array)this.buffer, amount, (System.Array)this.buffer, 0, this.Count - amount);
+            System.Array.Copy(this.buffer, amount, this.buffer, 0, this.Count - amount);
             count -= amount;
         }
     }
@@ -1117,7 +1117,7 @@ internal sealed class DeflateCodec {
         /// </summary>
         public void AddLiteral(byte value)
         {
-            this.symbols.Add((object)(ushort)value);
+            this.symbols.Add((ushort)value);
             // And get the length right.
             this.uncompressedLength++;
         }
@@ -1142,18 +1142,18 @@ internal sealed class DeflateCodec {
             DeflateTables.LengthCode(length, out lengthCode, out lengthExtra, out lengthExtraBits);
             int distanceCode, distanceExtra, distanceExtraBits;
             DeflateTables.DistanceCode(distance, out distanceCode, out distanceExtra, out distanceExtraBits);
-            this.symbols.Add((object)(ushort)lengthCode);
-            this.symbols.Add((object)(ushort)lengthExtra);
-            this.extraBits.Add((object)(byte)lengthExtraBits);
-            this.symbols.Add((object)(ushort)distanceCode);
-            this.symbols.Add((object)(ushort)distanceExtra);
-            this.extraBits.Add((object)(byte)distanceExtraBits);
+            this.symbols.Add((ushort)lengthCode);
+            this.symbols.Add((ushort)lengthExtra);
+            this.extraBits.Add((byte)lengthExtraBits);
+            this.symbols.Add((ushort)distanceCode);
+            this.symbols.Add((ushort)distanceExtra);
+            this.extraBits.Add((byte)distanceExtraBits);
             this.uncompressedLength += length;
         }
         internal void AddEndOfBlock()
         {
             // A data 'char' that does not exist.
-            this.symbols.Add((object)(ushort)256);
+            this.symbols.Add((ushort)256);
         }
     }
     /// <summary>
