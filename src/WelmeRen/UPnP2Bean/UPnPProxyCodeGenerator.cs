@@ -70,11 +70,9 @@ namespace WelmeRen.UPnP2Bean
             
             {
                 CodeTypeReference _A = new CodeTypeReference(typeof(System.Reflection.AssemblyVersionAttribute));
-                CodeTypeReference _AR = _A;
-                System.CodeDom.CodeAttributeDeclaration _CL;
                 // Stamps the generated assembly with a fixed AssemblyVersion. The value does not
                 // depend on the input tree.
-                _CL = new System.CodeDom.CodeAttributeDeclaration(_AR, new CodeAttributeArgument[] { new CodeAttributeArgument(new CodePrimitiveExpression("3.2.1.1"))});
+                System.CodeDom.CodeAttributeDeclaration _CL = new System.CodeDom.CodeAttributeDeclaration(_A, new CodeAttributeArgument[] { new CodeAttributeArgument(new CodePrimitiveExpression(RuntimeVersion.FullVersion))});
                 cu.AssemblyCustomAttributes.Add(_CL);
             }
 
@@ -98,12 +96,11 @@ namespace WelmeRen.UPnP2Bean
         #endregion
         /********************* major CodeDom generation function *******************/
         #region private methods
-        private void GenerateClass(DeviceNode dn, string VoID_CB_STR, string STR_CB_STR, CodeNamespace cn, string uri)
+        private void GenerateClass(DeviceNode dn, string VOID_CB_STR, string STR_CB_STR, CodeNamespace cn, string uri)
         {
             // Emits the proxy class for one device: connection events, the Uri and IsConnected
             // properties, connect/disconnect logic, and then members for each checked service.
-            OpenSource.UPnP.UPnPDevice upnpdescription = (OpenSource.UPnP.UPnPDevice)dn.GetUPnPObject();
-            OpenSource.UPnP.UPnPDevice d = upnpdescription;
+            OpenSource.UPnP.UPnPDevice d = (OpenSource.UPnP.UPnPDevice)dn.GetUPnPObject();
 
             CodeTypeDeclaration ctd = new CodeTypeDeclaration(dn.InCodeName);
             ctd.BaseTypes.Add("IProxyBean");
@@ -117,13 +114,13 @@ namespace WelmeRen.UPnP2Bean
             CodeMemberEvent _DeviceOK = new CodeMemberEvent();
             _DeviceOK.Attributes = MemberAttributes.Public;
             _DeviceOK.Name = "_DeviceOK";
-            _DeviceOK.Type = new CodeTypeReference(VoID_CB_STR);
+            _DeviceOK.Type = new CodeTypeReference(VOID_CB_STR);
             ctd.Members.Add(_DeviceOK);
 
             CodeMemberEvent _DeviceFailed = new CodeMemberEvent();
             _DeviceFailed.Attributes = MemberAttributes.Public;
             _DeviceFailed.Name = "_DeviceFailed";
-            _DeviceFailed.Type = new CodeTypeReference(VoID_CB_STR);
+            _DeviceFailed.Type = new CodeTypeReference(VOID_CB_STR);
             ctd.Members.Add(_DeviceFailed);
 
             CodeMemberEvent _UDN = new CodeMemberEvent();
@@ -177,9 +174,9 @@ namespace WelmeRen.UPnP2Bean
             _uriProperty.SetStatements.Add(new CodeAssignStatement(new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), _uri.Name), new CodePropertySetValueReferenceExpression()));
             // This emits the comparison "String.IsNullOrEmpty(this._uri) == false" as text, so it
             // relies on the System import.
-            CodeConditionStatement _cs1 = new CodeConditionStatement(new CodeBinaryOperatorExpression(new CodeMethodInvokeExpression(new CodeMethodReferenceExpression(null, "String.IsNullOrEmpty"), new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), _uri.Name)),CodeBinaryOperatorType.ValueEquality, new CodePrimitiveExpression(false)));
-            _cs1.TrueStatements.Add(_deviceConnection);
-            _uriProperty.SetStatements.Add(_cs1);
+            CodeConditionStatement _uriCondition = new CodeConditionStatement(new CodeBinaryOperatorExpression(new CodeMethodInvokeExpression(new CodeMethodReferenceExpression(null, "String.IsNullOrEmpty"), new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), _uri.Name)),CodeBinaryOperatorType.ValueEquality, new CodePrimitiveExpression(false)));
+            _uriCondition.TrueStatements.Add(_deviceConnection);
+            _uriProperty.SetStatements.Add(_uriCondition);
             ctd.Members.Add(_uriProperty);
 
             /* Device properties mirrors */
@@ -294,19 +291,19 @@ namespace WelmeRen.UPnP2Bean
                 _probeEventParse.ReturnType = new CodeTypeReference(typeof(string));                    
                 _probeEventParse.Attributes = MemberAttributes.Private;      
           
-                CodeParameterDeclarationExpression _2r1 = new CodeParameterDeclarationExpression(typeof(string), "msg");
-                CodeArgumentReferenceExpression _2a1 = new CodeArgumentReferenceExpression(_2r1.Name);
-                _probeEventParse.Parameters.Add(_2r1);
+                CodeParameterDeclarationExpression _msgParam = new CodeParameterDeclarationExpression(typeof(string), "msg");
+                CodeArgumentReferenceExpression _msgArg = new CodeArgumentReferenceExpression(_msgParam.Name);
+                _probeEventParse.Parameters.Add(_msgParam);
                 
                 // Returns the text after the first '|'. When there is no '|', IndexOf gives -1, so
                 // the result is the whole string. A null message throws.
                 _probeEventParse.Statements.Add(
                     new CodeMethodReturnStatement(new CodeMethodInvokeExpression(
-                    _2a1
+                    _msgArg
                     , "Substring"
                     , new CodeBinaryOperatorExpression(
                         new CodeMethodInvokeExpression(
-                        _2a1 
+                        _msgArg 
                         ,"IndexOf", new CodePrimitiveExpression('|')),
                         CodeBinaryOperatorType.Add,
                         new CodePrimitiveExpression(1)
@@ -435,14 +432,14 @@ namespace WelmeRen.UPnP2Bean
             _FireSubscribeServiceOK.Parameters.Add(new CodeParameterDeclarationExpression(typeof(System.Boolean), "OK"));
             ctd.Members.Add(_FireSubscribeServiceOK);
 
-            CodeFieldReferenceExpression _ckieSField = new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), _SField.Name);
-            CodeMethodInvokeExpression _ckiesubscribe = new  CodeMethodInvokeExpression(_ckieSField,
+            CodeFieldReferenceExpression _sFieldRef = new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), _SField.Name);
+            CodeMethodInvokeExpression _subscribe = new  CodeMethodInvokeExpression(_sFieldRef,
                 "Subscribe",
                 new CodePrimitiveExpression(60),
                 new CodeObjectCreateExpression(typeof(OpenSource.UPnP.UPnPService.UPnPEventSubscribeHandler),
                 new CodeMethodReferenceExpression(new CodeThisReferenceExpression(),
                 _FireSubscribeServiceOK.Name)));
-            _DeviceOK.Statements.Add(_ckiesubscribe);
+            _DeviceOK.Statements.Add(_subscribe);
         }
         /// <summary>
         /// Generates the public event, its typed delegate and the private bridge method for one
@@ -450,7 +447,7 @@ namespace WelmeRen.UPnP2Bean
         /// effect only after the subscription has completed.
         /// </summary>
         private void GenerateEventedStateVariable(UPnPNode childNode, OpenSource.UPnP.UPnPService upnpservice,
-            CodeMemberField _SubscribemememberField,
+            CodeMemberField _SField,
             CodeMemberMethod _FireSubscribeServiceOK, 
             CodeMethodReferenceExpression _FuncIDParser,
             CodeTypeDeclaration ctd, CodeNamespace cn
@@ -465,7 +462,7 @@ namespace WelmeRen.UPnP2Bean
             string _svName = childNode.Name;
             foreach (CodeTypeMember m in ctd.Members)
                 if (m.Name == "_" + childNode.Name + "_Subscription")
-                    _svName = _SubscribemememberField.Name + "_" + childNode.Name;
+                    _svName = _SField.Name + "_" + childNode.Name;
             /* Declare UPnP state variable member variable */
             CodeMemberField _svField = new CodeMemberField(typeof(OpenSource.UPnP.UPnPStateVariable), "_" + _svName + "_Subscription");
             _svField.Attributes = MemberAttributes.Private;
@@ -477,7 +474,7 @@ namespace WelmeRen.UPnP2Bean
                 new CodeFieldReferenceExpression(
                 new CodeThisReferenceExpression(),
                 _svField.Name),
-                new CodeMethodInvokeExpression(new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), _SubscribemememberField.Name), "GetStateVariableObject",
+                new CodeMethodInvokeExpression(new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), _SField.Name), "GetStateVariableObject",
                 new CodePrimitiveExpression(childNode.Name)));
             // The lookup comes before the attach below in the callback, so OnModified is hooked on
             // the fetched variable and not on a null field.
@@ -506,8 +503,8 @@ namespace WelmeRen.UPnP2Bean
              "NewValue");
             _EvAction.Parameters.Add(_newvalue);
 
-            CodeConditionStatement _condin = new CodeConditionStatement();
-            _condin.Condition = new CodeBinaryOperatorExpression(
+            CodeConditionStatement _ifEventHandled = new CodeConditionStatement();
+            _ifEventHandled.Condition = new CodeBinaryOperatorExpression(
                 new CodeFieldReferenceExpression(
                 new CodeThisReferenceExpression(), _ev.Name),
                 CodeBinaryOperatorType.IdentityInequality,
@@ -517,7 +514,7 @@ namespace WelmeRen.UPnP2Bean
             // from GetNetType must accept a string, otherwise the generated code will not compile.
             if (upnpservice.ParentDevice.DeviceURN == "urn:welmeren-fr:device:FunctionalDevice:1" && _FuncIDParser != null)
             {
-                _condin.TrueStatements.Add(
+                _ifEventHandled.TrueStatements.Add(
                     new CodeExpressionStatement(
 
                     new CodeDelegateInvokeExpression(
@@ -533,7 +530,7 @@ namespace WelmeRen.UPnP2Bean
          }
          else
          {
-                _condin.TrueStatements.Add(
+                _ifEventHandled.TrueStatements.Add(
                     new CodeExpressionStatement(
 
                     new CodeDelegateInvokeExpression(
@@ -544,7 +541,7 @@ namespace WelmeRen.UPnP2Bean
                     ))
                 );
             }
-            _EvAction.Statements.Add(_condin);
+            _EvAction.Statements.Add(_ifEventHandled);
             ctd.Members.Add(_EvAction);
 
             // The "OK" flag of the callback is never checked, so handlers are attached even when
@@ -565,7 +562,7 @@ namespace WelmeRen.UPnP2Bean
         /// and success/error callbacks.
         /// </summary>
         private void GenerateAction(UPnPNode un, UPnPService upnpservice,
-            CodeMemberField _SubscribemememberField,
+            CodeMemberField _SField,
            CodeTypeDeclaration ctd, CodeNamespace cn)
         {
             OpenSource.UPnP.UPnPAction ac = upnpservice.GetAction(un.Name);
@@ -577,7 +574,7 @@ namespace WelmeRen.UPnP2Bean
             bool collidingName = collidingNames.Contains(un.Name);
             if (collidingName)
             {
-                _Action.Name = _SubscribemememberField.Name + "_" + un.Name;
+                _Action.Name = _SField.Name + "_" + un.Name;
                 collidingNames.Remove(un.Name);
             }
             else
@@ -588,29 +585,29 @@ namespace WelmeRen.UPnP2Bean
             _Action.ReturnType = new CodeTypeReference(typeof(void));
             // The generated method does nothing until the service field has been set by a
             // successful device discovery, so calls made before connection are dropped silently.
-            CodeConditionStatement _condin = new CodeConditionStatement(
+            CodeConditionStatement _ifServiceSet = new CodeConditionStatement(
             new CodeBinaryOperatorExpression(
             new CodeEventReferenceExpression(
-            new CodeThisReferenceExpression(), _SubscribemememberField.Name),
+            new CodeThisReferenceExpression(), _SField.Name),
             CodeBinaryOperatorType.IdentityInequality,
             new CodePrimitiveExpression())
             );
 
-            CodeMethodInvokeExpression _ckieinvokeAsync = new CodeMethodInvokeExpression(
+            CodeMethodInvokeExpression _invokeAsync = new CodeMethodInvokeExpression(
             new CodeFieldReferenceExpression(
-            new CodeThisReferenceExpression(), _SubscribemememberField.Name),
+            new CodeThisReferenceExpression(), _SField.Name),
             "InvokeAsync");
-            _ckieinvokeAsync.Parameters.Add(new CodePrimitiveExpression(un.Name));
+            _invokeAsync.Parameters.Add(new CodePrimitiveExpression(un.Name));
 
             // Argument order follows ac.Arguments. In-arguments are passed as new UPnPArgument
             // objects, and out-arguments as the stored fields, with the return-value argument left
             // out.
-            CodeArrayCreateExpression _ckiearg = new CodeArrayCreateExpression(typeof(OpenSource.UPnP.UPnPArgument));
-            bool result = false;
+            CodeArrayCreateExpression _invokeArgs = new CodeArrayCreateExpression(typeof(OpenSource.UPnP.UPnPArgument));
+            bool hasOutArguments = false;
             CodeTypeDelegate InvokeReturnHandlerDelegate = null;
             CodeMemberEvent InvokeReturnHandlerEvent = null;
             CodeMemberMethod InvokeSuccess = null;
-            CodeDelegateInvokeExpression _args1ParamsDel = null;
+            CodeDelegateInvokeExpression _returnEventCall = null;
             CodeMemberMethod InvokeError = null;
             foreach (OpenSource.UPnP.UPnPArgument p in ac.Arguments)
             {                
@@ -621,7 +618,7 @@ namespace WelmeRen.UPnP2Bean
                 {
                     // The shared delegate, event and callbacks are created lazily on the first
                     // out-argument. Later out-arguments only add parameters to them.
-                    if (result == false)
+                    if (!hasOutArguments)
                     {
                         /* Invoke Async return value as delegates */
                         InvokeReturnHandlerDelegate = new CodeTypeDelegate("_" + Identifier(upnpservice.ServiceID) + "_" + un.Name + "_ReturnHandler");
@@ -645,8 +642,8 @@ namespace WelmeRen.UPnP2Bean
                         InvokeSuccess.Parameters.Add(new CodeParameterDeclarationExpression(typeof(System.Object), "Tag"));
 
                         CodeConditionStatement _ifEvExist = new CodeConditionStatement(new CodeBinaryOperatorExpression(new CodeEventReferenceExpression(new CodeThisReferenceExpression(), InvokeReturnHandlerEvent.Name), CodeBinaryOperatorType.IdentityInequality, new CodePrimitiveExpression()));
-                        _args1ParamsDel = new CodeDelegateInvokeExpression(new CodeEventReferenceExpression(new CodeThisReferenceExpression(), InvokeReturnHandlerEvent.Name));
-                        CodeStatement _callEv = new CodeExpressionStatement(_args1ParamsDel);
+                        _returnEventCall = new CodeDelegateInvokeExpression(new CodeEventReferenceExpression(new CodeThisReferenceExpression(), InvokeReturnHandlerEvent.Name));
+                        CodeStatement _callEv = new CodeExpressionStatement(_returnEventCall);
                         _ifEvExist.TrueStatements.Add(_callEv);
                         InvokeSuccess.Statements.Add(_ifEvExist);
 
@@ -660,7 +657,7 @@ namespace WelmeRen.UPnP2Bean
                         InvokeError.Parameters.Add(new CodeParameterDeclarationExpression(typeof(OpenSource.UPnP.UPnPInvokeException), "e"));
                         InvokeError.Parameters.Add(new CodeParameterDeclarationExpression(typeof(System.Object), "Tag"));
                     }
-                    result = true;
+                    hasOutArguments = true;
 
                     /* Modify Delegates beans signature */
                     InvokeReturnHandlerDelegate.Parameters.Add(new CodeParameterDeclarationExpression(p.RelatedStateVar.GetNetType(), p.Name));
@@ -677,20 +674,20 @@ namespace WelmeRen.UPnP2Bean
                         // The generated success handler reads DataValue from the stored argument
                         // field, relying on the library to fill the object passed in. A
                         // return-value argument is read from the ReturnValue parameter instead.
-                        _args1ParamsDel.Parameters.Add(new CodeCastExpression(p.RelatedStateVar.GetNetType(), new CodeFieldReferenceExpression(new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), _actionInvokeOutArgu.Name), "DataValue")));
+                        _returnEventCall.Parameters.Add(new CodeCastExpression(p.RelatedStateVar.GetNetType(), new CodeFieldReferenceExpression(new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), _actionInvokeOutArgu.Name), "DataValue")));
                     }
                     else
                     {
-                        _args1ParamsDel.Parameters.Add(new CodeCastExpression(p.RelatedStateVar.GetNetType(), new CodeVariableReferenceExpression("ReturnValue")));
+                        _returnEventCall.Parameters.Add(new CodeCastExpression(p.RelatedStateVar.GetNetType(), new CodeVariableReferenceExpression("ReturnValue")));
                     }
                     // Out-arguments are created with a null value and stored in a field before
                     // each invoke, so the next call replaces them.
                     _argExp.Parameters.Add(new CodePrimitiveExpression());
                     CodeAssignStatement _Assign = new CodeAssignStatement(new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), _actionInvokeOutArgu.Name), _argExp);
-                    _condin.TrueStatements.Add(_Assign);
+                    _ifServiceSet.TrueStatements.Add(_Assign);
                     if (!p.IsReturnValue)
                     {
-                        _ckiearg.Initializers.Add(new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), _actionInvokeOutArgu.Name));
+                        _invokeArgs.Initializers.Add(new CodeFieldReferenceExpression(new CodeThisReferenceExpression(), _actionInvokeOutArgu.Name));
                     }
                 }
                 else
@@ -700,11 +697,11 @@ namespace WelmeRen.UPnP2Bean
                     _Action.Parameters.Add(_actionParam);
 
                     _argExp.Parameters.Add(new CodeArgumentReferenceExpression(_actionParam.Name));
-                    _ckiearg.Initializers.Add(_argExp);
+                    _invokeArgs.Initializers.Add(_argExp);
                 }
             }
-            _ckieinvokeAsync.Parameters.Add(_ckiearg);
-            if (result == true)
+            _invokeAsync.Parameters.Add(_invokeArgs);
+            if (hasOutArguments)
             {
                 ctd.Members.Add(InvokeReturnHandlerDelegate);
                 ctd.Members.Add(InvokeReturnHandlerEvent);
@@ -713,18 +710,18 @@ namespace WelmeRen.UPnP2Bean
                 // Adds the trailing null argument, then the success and error handlers. The error
                 // callback has no body, so invoke errors are swallowed. When no out-argument
                 // exists, InvokeAsync gets only the name and the argument array.
-                _ckieinvokeAsync.Parameters.Add(new CodePrimitiveExpression());
-                _ckieinvokeAsync.Parameters.Add(new CodeObjectCreateExpression(typeof(OpenSource.UPnP.UPnPService.UPnPServiceInvokeHandler),
+                _invokeAsync.Parameters.Add(new CodePrimitiveExpression());
+                _invokeAsync.Parameters.Add(new CodeObjectCreateExpression(typeof(OpenSource.UPnP.UPnPService.UPnPServiceInvokeHandler),
                     new CodeMethodReferenceExpression(new CodeThisReferenceExpression(),
                     InvokeSuccess.Name)
                     ));
-                _ckieinvokeAsync.Parameters.Add(new CodeObjectCreateExpression(typeof(OpenSource.UPnP.UPnPService.UPnPServiceInvokeErrorHandler),
+                _invokeAsync.Parameters.Add(new CodeObjectCreateExpression(typeof(OpenSource.UPnP.UPnPService.UPnPServiceInvokeErrorHandler),
                     new CodeMethodReferenceExpression(new CodeThisReferenceExpression(),
                     InvokeError.Name)
                     ));
             }
-            _condin.TrueStatements.Add(_ckieinvokeAsync);
-            _Action.Statements.Add(_condin);
+            _ifServiceSet.TrueStatements.Add(_invokeAsync);
+            _Action.Statements.Add(_ifServiceSet);
             ctd.Members.Add(_Action);
         }
 
