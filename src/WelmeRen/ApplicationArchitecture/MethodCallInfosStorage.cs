@@ -54,7 +54,7 @@ namespace WelmeRen.ApplicationArchitecture
                 return new MethodCallInfos(newCallOn, newMethod, newParams);
             }
 
-            MethodInfos newMethod_2 = this.FindMethod(dest.BeanInfos.Methods, this.method);
+            MethodInfos destMethod = this.FindMethod(dest.BeanInfos.Methods, this.method);
 
             if (this.parameters != null)
             {
@@ -66,7 +66,7 @@ namespace WelmeRen.ApplicationArchitecture
                 }
             }
 
-            return new MethodCallInfos(null, newMethod_2, newParams);
+            return new MethodCallInfos(null, destMethod, newParams);
         }
 
         /// <summary>

@@ -172,10 +172,10 @@ public class WelmeRenNetControlDevice {
 		rootDevice.Manufacturer = "ZENDAVEX Rainbow";
 		rootDevice.ManufacturerURL = "https://www.containers.example/";
 		rootDevice.ModelName =
-				"SharpWelmeRen-3.2 Container";
+				"SharpWelmeRen-" + ToolVersion.MainVersion + " Container";
 		rootDevice.ModelDescription =
 				"UPnP Device for compositional adaptation of WelmeRen containers";
-		rootDevice.ModelNumber = "3.2.1.1 on CLR " +
+		rootDevice.ModelNumber = ToolVersion.FullVersion + " on CLR " +
 				Environment.Version;
 		rootDevice.HasPresentation = false;
 		rootDevice.DeviceURN =

@@ -602,7 +602,7 @@ namespace WelmeRen.UPnPDesignComponent
 		{
 			// Splitting on CR and LF separately with RemoveEmptyEntries handles CRLF, bare LF and
 			// blank lines alike; for example "a\r\n\r\nb" gives {"a","b"}.
-			char[] splitters = {((char)13),((char)10)};
+			char[] splitters = {'\r','\n'};
 			return text.Split(splitters,System.StringSplitOptions.RemoveEmptyEntries);
 		}
 	}
